@@ -105,7 +105,7 @@ namespace MiveMex
                         // Catch any file i/o related errors and write them to the console.
                         Console.WriteLine(e.ToString());
                     }
-
+                    doc.Close();
 
                 }
             }
@@ -117,6 +117,10 @@ namespace MiveMex
                 // -2 covers failures before the job is made, such as an unknown queue or an
                 // unreadable XPS package.
                 returncode = -2;
+            }
+            finally
+            {
+                localPrintServer.Dispose();
             }
         }
     }
